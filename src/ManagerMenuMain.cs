@@ -1,6 +1,7 @@
 using UnityEngine;
 using UnityEngine.UI;
-using Constants;
+using static Constants;
+using Text = UnityEngine.UI.Text;
 
 public class ManagerMenuMain : MonoBehaviour
 {
