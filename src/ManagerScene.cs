@@ -64,6 +64,7 @@ public class ManagerScene : MonoBehaviour
 
     private void Update()
     {
+        CheckPart();
         // Nothing counts until the car passes z = 0, so the run-up before the start line is
         // ignored.
         if (transform_unit_auto.position.z > 0f)
