@@ -81,6 +81,7 @@ public class ManagerMenuGame : MonoBehaviour {
                     Time.timeScale = 0;
                     this.state = State.STATE_PAUSE;
                     this.canvas_pause.gameObject.SetActive(true);
+                    this.manager_prefs.SetDistance();
                     break;
                 case State.STATE_PAUSE:
                     Time.timeScale = 1;
