@@ -3,7 +3,7 @@ using UnityEngine;
 
 /// <summary>
 /// Starts the game in the menu and reads the player's commands, one a line, until the input ends
-/// or the game quits. The first argument names the save file.
+/// or the game quits. The first argument names the save file, written when the game ends.
 /// </summary>
 public static class Program
 {
@@ -24,5 +24,7 @@ public static class Program
         {
             Console.WriteLine("quit");
         }
+        // The engine writes the preferences to disk when the game ends.
+        PlayerPrefs.Save();
     }
 }
