@@ -30,8 +30,6 @@ namespace UnityEngine
             Scene.Objects().Where(o => o.activeInHierarchy).SelectMany(o => o.components).FirstOrDefault(type.IsInstanceOfType);
 
         public static T FindObjectOfType<T>() where T : Object => (T)FindObjectOfType(typeof(T));
-
-        public override string ToString() => name;
     }
 
     public class GameObject : Object
@@ -120,8 +118,6 @@ namespace UnityEngine
         public bool started;
 
         private static readonly Dictionary<(Type, string), MethodInfo> _methods = new Dictionary<(Type, string), MethodInfo>();
-
-        public bool HasMethod(string method) => Method(method) != null;
 
         /// <summary>
         /// Calls the behaviour's own method of that name, private or public, as the engine calls

@@ -9,7 +9,7 @@ using Xunit;
 /// Each test starts the game afresh in the menu through the example, with a save file of its own;
 /// the engine's state is static, so the tests run one at a time.
 /// </summary>
-public abstract class GameTest
+public abstract class GameTest : System.IDisposable
 {
     protected readonly string path = Path.GetTempFileName();
     protected Game game;
@@ -18,6 +18,8 @@ public abstract class GameTest
     {
         game = new Game(path);
     }
+
+    public void Dispose() => File.Delete(path);
 
     protected void Run(params string[] lines)
     {
