@@ -185,19 +185,16 @@ public class Game
         {
             return false;
         }
-        var velocity = new Vector3(0, 0, speed);
-        Send(part == "racer" ? car.racer : car.gameObject, "OnCollisionEnter", new Collision
-        {
-            contacts = new[] { new ContactPoint { point = mine.transform.position, thisCollider = mine, otherCollider = theirs } },
-            relativeVelocity = velocity,
-        });
-        Send(other, "OnCollisionEnter", new Collision
-        {
-            contacts = new[] { new ContactPoint { point = mine.transform.position, thisCollider = theirs, otherCollider = mine } },
-            relativeVelocity = velocity,
-        });
+        Send(part == "racer" ? car.racer : car.gameObject, "OnCollisionEnter", Contact(mine, theirs, mine.transform.position, speed));
+        Send(other, "OnCollisionEnter", Contact(theirs, mine, mine.transform.position, speed));
         return true;
     }
+
+    private static Collision Contact(Collider mine, Collider theirs, Vector3 point, float speed) => new Collision
+    {
+        contacts = new[] { new ContactPoint { point = point, thisCollider = mine, otherCollider = theirs } },
+        relativeVelocity = new Vector3(0, 0, speed),
+    };
 
     /// <summary>
     /// The car enters the named object's trigger; false when its collider is off.
