@@ -173,9 +173,10 @@ public class Game
 
     /// <summary>
     /// The car's body, a wheel or the racer collides with the named object at that speed; both
-    /// sides are told, each with its own collider first. False when either collider is off.
+    /// sides are told, each with its own collider first, at that many contact points. False when
+    /// either collider is off.
     /// </summary>
-    public bool Hit(string name, float speed, string part = "body")
+    public bool Hit(string name, float speed, string part = "body", int points = 1)
     {
         UnitAuto car = Car;
         Collider mine = part == "wheel" ? car.wheel_collider_front_left : part == "racer" ? car.racer.collider : car.collider;
@@ -185,14 +186,14 @@ public class Game
         {
             return false;
         }
-        Send(part == "racer" ? car.racer : car.gameObject, "OnCollisionEnter", Contact(mine, theirs, mine.transform.position, speed));
-        Send(other, "OnCollisionEnter", Contact(theirs, mine, mine.transform.position, speed));
+        Send(part == "racer" ? car.racer : car.gameObject, "OnCollisionEnter", Contact(mine, theirs, mine.transform.position, speed, points));
+        Send(other, "OnCollisionEnter", Contact(theirs, mine, mine.transform.position, speed, points));
         return true;
     }
 
-    private static Collision Contact(Collider mine, Collider theirs, Vector3 point, float speed) => new Collision
+    private static Collision Contact(Collider mine, Collider theirs, Vector3 point, float speed, int points) => new Collision
     {
-        contacts = new[] { new ContactPoint { point = point, thisCollider = mine, otherCollider = theirs } },
+        contacts = Enumerable.Repeat(new ContactPoint { point = point, thisCollider = mine, otherCollider = theirs }, points).ToArray(),
         relativeVelocity = new Vector3(0, 0, speed),
     };
 
@@ -302,7 +303,7 @@ public class Game
             case "frames": Frames((int)N(word[1])); break;
             case "move": Move(N(word[1]), N(word[2])); break;
             case "ground": Ground(word[1] == "on"); break;
-            case "hit": done = Hit(word[1], N(word[2]), word.Length > 3 ? word[3] : "body"); break;
+            case "hit": done = Hit(word[1], N(word[2]), word.Length > 3 ? word[3] : "body", word.Length > 4 ? (int)N(word[4]) : 1); break;
             case "enter": done = Enter(word[1]); break;
             case "clips": Clips(); break;
             case "show": return Show();

@@ -124,6 +124,7 @@ public class UnitAuto : MonoBehaviour
 	
 	private float						 _damage_factor;
 	private float						 _damage;
+	private bool						 _is_damage;
 	
 	private int							 _time_defeat;
 	private int							 _time_defeat_end;
@@ -537,11 +538,13 @@ public class UnitAuto : MonoBehaviour
 	private void OnCollisionEnter(Collision collision)
 	{
 		_index_contact = 0;
+		_is_damage = false;
 		
 		while (_index_contact < collision.contacts.Length) {
 			// Only contacts on this car's own colliders count. Body hits against anything but a
-			// barrier cause damage in proportion to the impact speed.
-			if (collision.contacts[_index_contact].thisCollider.tag == Constants.Tags.AUTO && collision.contacts[_index_contact].otherCollider.tag != Constants.Tags.BARRIER) {
+			// barrier cause damage in proportion to the impact speed, once per collision.
+			if (!_is_damage && collision.contacts[_index_contact].thisCollider.tag == Constants.Tags.AUTO && collision.contacts[_index_contact].otherCollider.tag != Constants.Tags.BARRIER) {
+				_is_damage = true;
 				_damage = Constants.Damage.FACTOR_AUTO * collision.relativeVelocity.magnitude;
 
 				SetDamage(_damage, collision, _index_contact);
@@ -659,7 +662,7 @@ public class UnitAuto : MonoBehaviour
 					particle_system_smoke.Play();
 					particle_system_fire.Play();
 					
-					for (int i = 0; i <= _particle_index.Length; ++i) {
+					for (int i = 0; i < _particle_index.Length; ++i) {
 						_particle = (GameObject) Instantiate(prefabs_particle[_particle_index[Random.Range(0, _particle_index.Length)]]);
 					
 						_particle.transform.position = transform.position;

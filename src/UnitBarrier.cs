@@ -63,8 +63,8 @@ public class UnitBarrier : MonoBehaviour
 		{
 			if (collision.contacts[_index_contact].otherCollider.tag == Constants.Tags.AUTO || collision.contacts[_index_contact].otherCollider.tag == Constants.Tags.WHEEL)
 			{
-				// Damage grows linearly with impact speed; every contact touching a car or wheel
-				// repeats this, so one hit can deal damage several times.
+				// Damage grows linearly with impact speed; only the first contact touching a car or
+				// wheel counts, so one hit deals damage once.
 				_damage = Constants.Damage.FACTOR_BARRIER * collision.relativeVelocity.magnitude;
 				if (_damage > Constants.Damage.THRESHOLD)
 				{
@@ -92,6 +92,7 @@ public class UnitBarrier : MonoBehaviour
 						}
 					}
 				}
+				break;
 			}
 		}
 	}

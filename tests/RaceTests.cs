@@ -124,7 +124,7 @@ public class RaceTests : GameTest
     public void HitsTakeHealthUntilTheCarIsWreckedAndTheRaceLost()
     {
         Race();
-        Run("hit ground 20", "frames 30");
+        Run("hit ground 20 body 2", "frames 30");
         Assert.Equal("90", Health);
         Assert.True(Car.audio_source_auto_hit.isPlaying);
         Run("hit ground 80", "frames 30");
@@ -137,7 +137,7 @@ public class RaceTests : GameTest
         Assert.True(Car.audio_source_auto_explosion.isPlaying);
         Assert.False(Car.audio_source_engine_idle.isPlaying);
         Assert.Equal(Car.material_effect_smoke_b, Car.particle_system_smoke.renderer.material);
-        Assert.Equal(Count<UnitParticle>(), 10 + Scenes.Wheels(Car).Count(w => !w.gameObject.activeSelf));
+        Assert.Equal(Count<UnitParticle>(), 9 + Scenes.Wheels(Car).Count(w => !w.gameObject.activeSelf));
         Run("frames 299");
         Assert.False(Shown(MenuGame.canvas_defeat));
         Run("frames 2");
@@ -190,7 +190,7 @@ public class RaceTests : GameTest
     {
         Race();
         UnitBarrier barrier = GameObject.Find("barrier-b").GetComponent<UnitBarrier>();
-        Run("hit barrier-b 20 wheel", "frames 5");
+        Run("hit barrier-b 20 wheel 2", "frames 5");
         Assert.True(barrier.part_left[0].rigidbody.isKinematic);
         Assert.Equal("88", Health);
         Run("hit barrier-b 20");
@@ -211,7 +211,7 @@ public class RaceTests : GameTest
         Assert.False(game.Hit("box-tnt", 1));
         Run("frames 30");
         Assert.Equal("0", Health);
-        Assert.True(Count<UnitParticle>() >= 10);
+        Assert.True(Count<UnitParticle>() >= 9);
         Run("frames 50");
         Assert.Equal(0, Count<UnitParticle>());
         Assert.Null(GameObject.Find("box-tnt"));
