@@ -877,13 +877,13 @@ public class UnitAuto : MonoBehaviour
 						wheel_collider_front_left.brakeTorque = 0.0f;
 						wheel_collider_front_right.brakeTorque = 0.0f;
 					} else {
-						Break ();
+						Brake ();
 					}
 				} else {
 					Accelerator();
 				}	
 
-				RotateBreak();
+				RotateBrake();
 			} else if (_is_accelerator) {
 				// Pressing the accelerator always sets forward direction again, so reverse lasts
 				// only while the brake alone is held.
@@ -961,7 +961,7 @@ public class UnitAuto : MonoBehaviour
 			// Tilt input still works after the run ends or while out of fuel, so the player can
 			// steer the car in the air.
 			if (_is_brake) {
-				RotateBreak();
+				RotateBrake();
 			} else if (_is_accelerator) {
 				RotateAccelerator();
 			}
@@ -972,9 +972,9 @@ public class UnitAuto : MonoBehaviour
 			// Health loss also clears _is_fuel, so it lands here as well. Only a finish with fuel
 			// left uses the hard rear brake.
 			if (!_is_fuel) {
-				BreakDefeat();
+				BrakeDefeat();
 			} else {
-				BreakFinish();
+				BrakeFinish();
 			}
 		}
 		
@@ -993,7 +993,7 @@ public class UnitAuto : MonoBehaviour
 		_omega *= _wheel_radius;
 	}
 	
-	private void Break()
+	private void Brake()
 	{
 		wheel_collider_back_left.brakeTorque = 80.0f;
 		wheel_collider_back_right.brakeTorque = 80.0f;
@@ -1002,7 +1002,7 @@ public class UnitAuto : MonoBehaviour
 		wheel_collider_front_right.brakeTorque = 40.0f;
 	}
 	
-	private void BreakDefeat()
+	private void BrakeDefeat()
 	{
 		if (_velocity > _VELOCITY_DEFEAT) {
 			wheel_collider_back_left.brakeTorque = 40.0f;
@@ -1028,7 +1028,7 @@ public class UnitAuto : MonoBehaviour
 		_is_brake = false;
 	}
 	
-	private void BreakFinish()
+	private void BrakeFinish()
 	{
 		wheel_collider_back_left.brakeTorque = 200.0f;
 		wheel_collider_back_right.brakeTorque = 200.0f;
@@ -1091,7 +1091,7 @@ public class UnitAuto : MonoBehaviour
 		}
 	}
 	
-	private void RotateBreak()
+	private void RotateBrake()
 	{
 		if (!_is_grounded) {
 			// Tilt torque jumps to the minimum on the first airborne step, then grows by
@@ -1117,7 +1117,7 @@ public class UnitAuto : MonoBehaviour
 	private void RotateAccelerator()
 	{
 		if (!_is_grounded) {
-			// This mirrors RotateBreak with negative torque. Carrying over a positive value from
+			// This mirrors RotateBrake with negative torque. Carrying over a positive value from
 			// braking resets it straight to -_TORQUE_ROTATE_MIN.
 			if (_torque_rotate > -_TORQUE_ROTATE_MIN) {
 				_torque_rotate = -_TORQUE_ROTATE_MIN;
