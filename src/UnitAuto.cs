@@ -919,8 +919,8 @@ public class UnitAuto : MonoBehaviour
 					wheel_collider_back_left.brakeTorque = 40.0f;
 					wheel_collider_back_right.brakeTorque = 40.0f;
 					
-					wheel_collider_front_left.brakeTorque = _JOINT_MAX_DEFEAT;
-					wheel_collider_front_right.brakeTorque = _JOINT_MAX_DEFEAT;
+					wheel_collider_front_left.brakeTorque = 20.0f;
+					wheel_collider_front_right.brakeTorque = 20.0f;
 				} else {
 					wheel_collider_back_left.brakeTorque = 0.0f;
 					wheel_collider_back_right.brakeTorque = 0.0f;
@@ -1008,8 +1008,8 @@ public class UnitAuto : MonoBehaviour
 			wheel_collider_back_left.brakeTorque = 40.0f;
 			wheel_collider_back_right.brakeTorque = 40.0f;
 			
-			wheel_collider_front_left.brakeTorque = _JOINT_MAX_DEFEAT;
-			wheel_collider_front_right.brakeTorque = _JOINT_MAX_DEFEAT;
+			wheel_collider_front_left.brakeTorque = 20.0f;
+			wheel_collider_front_right.brakeTorque = 20.0f;
 		} else {
 			wheel_collider_back_left.brakeTorque = 0.0f;
 			wheel_collider_back_right.brakeTorque = 0.0f;
