@@ -315,10 +315,10 @@ public class UnitAuto : MonoBehaviour
 		
 		_direction = _DIRECTION_FRONT;
 		
-		// Only auto values 0 and 1 are set up. Any other value leaves torque, limits and the
+		// Only models A and B are set up. Any other value leaves torque, limits and the
 		// particle table at their defaults.
 		switch (_manager_prefs.auto) {
-		case 0:
+		case Constants.Index.INDEX_AUTO_MODEL_A:
 			_wheel_radius = _WHEEL_RADIUS_A;
 			_wheel_offset = _WHEEL_OFFSET_A;
 			
@@ -408,7 +408,7 @@ public class UnitAuto : MonoBehaviour
 			
 			_damage_factor = _DAMAGE_FACTOR_A;
 			break;
-		case 1:
+		case Constants.Index.INDEX_AUTO_MODEL_B:
 			_wheel_radius = _WHEEL_RADIUS_B;
 			_wheel_offset = _WHEEL_OFFSET_B;
 			
