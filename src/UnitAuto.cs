@@ -612,7 +612,7 @@ public class UnitAuto : MonoBehaviour
 						_wheel.transform.position = transform_wheel_front_left.position;
 						_wheel.transform.rotation = transform_wheel_front_left.rotation;
 						
-						_wheel.rigidbody.velocity = rigidbody.velocity;;
+						_wheel.rigidbody.velocity = rigidbody.velocity;
 					}
 					
 					if (Random.value >= 0.50f) {
@@ -624,7 +624,7 @@ public class UnitAuto : MonoBehaviour
 						_wheel.transform.position = transform_wheel_front_right.position;
 						_wheel.transform.rotation = transform_wheel_front_right.rotation;
 						
-						_wheel.rigidbody.velocity = rigidbody.velocity;;
+						_wheel.rigidbody.velocity = rigidbody.velocity;
 					}
 					
 					if (Random.value >= 0.50f) {
@@ -636,7 +636,7 @@ public class UnitAuto : MonoBehaviour
 						_wheel.transform.position = transform_wheel_back_left.position;
 						_wheel.transform.rotation = transform_wheel_back_left.rotation;
 						
-						_wheel.rigidbody.velocity = rigidbody.velocity;;
+						_wheel.rigidbody.velocity = rigidbody.velocity;
 					}
 					
 					if (Random.value >= 0.50f) {
@@ -648,7 +648,7 @@ public class UnitAuto : MonoBehaviour
 						_wheel.transform.position = transform_wheel_back_right.position;
 						_wheel.transform.rotation = transform_wheel_back_right.rotation;
 						
-						_wheel.rigidbody.velocity = rigidbody.velocity;;
+						_wheel.rigidbody.velocity = rigidbody.velocity;
 					}
 					
 					particle_system_smoke.renderer.material = material_effect_smoke_b;
@@ -816,7 +816,7 @@ public class UnitAuto : MonoBehaviour
 		_data.particle_a = particle_a;
 		_data.particle_b = particle_b;
 		
-		_data.position_start = transform.transform.localPosition;
+		_data.position_start = transform.localPosition;
 		
 		_data.rotation = 0.0f;
 		
