@@ -74,7 +74,7 @@ public static class Constants {
         public static int[] UNLOCK_AUTO       = { 1, 0 };
         /// <summary>
         /// Sized from UNLOCK_AUTO, so adding an auto there adds an upgrade row; four columns are
-        /// wheel, racer, barrier and box.
+        /// engine, wheels, fuel and health.
         /// </summary>
         public static int[,] UPGRADE          = new int[UNLOCK_AUTO.Length, 4];
 

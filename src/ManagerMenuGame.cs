@@ -293,26 +293,26 @@ public class ManagerMenuGame : MonoBehaviour {
     /// </summary>
     public void setUpgrade() {
         int coins = this.manager_prefs.coins;
-        int upgrade_wheel  = this.manager_prefs.upgrade[this.manager_prefs.auto, 0];
-        int upgrade_racer  = this.manager_prefs.upgrade[this.manager_prefs.auto, 1];
-        int upgrade_barrier= this.manager_prefs.upgrade[this.manager_prefs.auto, 2];
-        int upgrade_box    = this.manager_prefs.upgrade[this.manager_prefs.auto, 3];
+        int upgrade_engine = this.manager_prefs.upgrade[this.manager_prefs.auto, 0];
+        int upgrade_wheels = this.manager_prefs.upgrade[this.manager_prefs.auto, 1];
+        int upgrade_fuel   = this.manager_prefs.upgrade[this.manager_prefs.auto, 2];
+        int upgrade_health = this.manager_prefs.upgrade[this.manager_prefs.auto, 3];
         bool flag_a = false;
         bool flag_b = false;
         bool flag_c = false;
         bool flag_d = false;
 
         // The length check comes first so a maxed upgrade never indexes past the cost table.
-        if (upgrade_wheel < Constants.Unlock.UPGRADE.Length && coins >= Constants.Unlock.UPGRADE[upgrade_wheel]) {
+        if (upgrade_engine < Constants.Unlock.UPGRADE.Length && coins >= Constants.Unlock.UPGRADE[upgrade_engine]) {
             flag_a = true;
         }
-        if (upgrade_racer < Constants.Unlock.UPGRADE.Length && coins >= Constants.Unlock.UPGRADE[upgrade_racer]) {
+        if (upgrade_wheels < Constants.Unlock.UPGRADE.Length && coins >= Constants.Unlock.UPGRADE[upgrade_wheels]) {
             flag_b = true;
         }
-        if (upgrade_barrier < Constants.Unlock.UPGRADE.Length && coins >= Constants.Unlock.UPGRADE[upgrade_barrier]) {
+        if (upgrade_fuel < Constants.Unlock.UPGRADE.Length && coins >= Constants.Unlock.UPGRADE[upgrade_fuel]) {
             flag_c = true;
         }
-        if (upgrade_box < Constants.Unlock.UPGRADE.Length && coins >= Constants.Unlock.UPGRADE[upgrade_box]) {
+        if (upgrade_health < Constants.Unlock.UPGRADE.Length && coins >= Constants.Unlock.UPGRADE[upgrade_health]) {
             flag_d = true;
         }
         if (flag_a || flag_b || flag_c || flag_d) {
