@@ -62,12 +62,12 @@ public class ManagerMenuGame : MonoBehaviour {
         this.canvas_game.gameObject.SetActive(true);
         this.canvas_pause.gameObject.SetActive(false);
         this.canvas_loading.gameObject.SetActive(false);
-        this._shadow_star_a = image_star_a.GetComponent<Shadow>() as Shadow;
-        this._shadow_star_b = image_star_b.GetComponent<Shadow>() as Shadow;
-        this._shadow_star_c = image_star_c.GetComponent<Shadow>() as Shadow;
-        this._shadow_gem_a  = image_gem_a.GetComponent<Shadow>() as Shadow;
-        this._shadow_gem_b  = image_gem_b.GetComponent<Shadow>() as Shadow;
-        this._shadow_gem_c  = image_gem_c.GetComponent<Shadow>() as Shadow;
+        this._shadow_star_a = image_star_a.GetComponent<Shadow>();
+        this._shadow_star_b = image_star_b.GetComponent<Shadow>();
+        this._shadow_star_c = image_star_c.GetComponent<Shadow>();
+        this._shadow_gem_a  = image_gem_a.GetComponent<Shadow>();
+        this._shadow_gem_b  = image_gem_b.GetComponent<Shadow>();
+        this._shadow_gem_c  = image_gem_c.GetComponent<Shadow>();
     }
 
     void Update() {
