@@ -199,11 +199,11 @@ public class ManagerMenuGame : MonoBehaviour {
             this.setUpgrade();
 
             float time;
-            bool  bonus;
-            // The bonus flag picks the second timer sprite.
-            this.manager_prefs.GetTime(out time, out bonus);
+            bool  is_best;
+            // A best time picks the second timer sprite.
+            this.manager_prefs.GetTime(out time, out is_best);
             this.text_timer.text = time.ToString("F1");
-            if (bonus) {
+            if (is_best) {
                 this.image_timer.overrideSprite = this.sprites_timer[1];
             } else {
                 this.image_timer.overrideSprite = this.sprites_timer[0];
