@@ -44,9 +44,9 @@ public class UnitLoot : MonoBehaviour
             _effect_loot = (GameObject) Instantiate(prefab_effect_loot);
             _effect_loot.transform.position = transform.position;
 
-            // Values 0 to 5 are the three coins and three gems. This relies on their position at
+            // The three coins and three gems, up to UNIT_GEM_C. This relies on their position at
             // the start of the enum.
-            if ((int) unit <= 5)
+            if (unit <= Unit.UNIT_GEM_C)
             {
                 _effect_coin = (GameObject) Instantiate(prefab_effect_coin);
                 _effect_coin.transform.position = transform.position;
