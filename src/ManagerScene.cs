@@ -102,7 +102,7 @@ public class ManagerScene : MonoBehaviour
     /// </summary>
     private void CheckPart()
     {
-        _part_next = Mathf.FloorToInt((transform_unit_auto.position.z - _POSITION_0) / (float)_DISTANCE_PART);
+        _part_next = Mathf.FloorToInt((transform_unit_auto.position.z - _POSITION_0) / _DISTANCE_PART);
         if (_part_next != _part_prev)
         {
             // Bounds checks skip neighbours past either end of the part array.
