@@ -8,7 +8,7 @@ using UnityEngine.UI;
 /// </summary>
 public class MenuTimer : MonoBehaviour
 {
-    #region
+    #region Constants
     private const int _IMAGE_STAR_X = 4;
     private const int _IMAGE_STAR_Y = -46;
     private const int _IMAGE_STAR_STEP = 25;
@@ -16,7 +16,7 @@ public class MenuTimer : MonoBehaviour
     private const float _TIME_MAX = 999.9f;
     #endregion
 
-    #region Public Paraments
+    #region Public Fields
     public ManagerMenuGame manager_menu_game;
     public ManagerPrefs manager_prefs;
     public Text text_timer;
@@ -33,7 +33,7 @@ public class MenuTimer : MonoBehaviour
     public bool is_finish;
     #endregion
 
-    #region Private Paraments
+    #region Private Fields
     private float _prev_time;
     private float _next_time;
     private float _finish_time;
