@@ -187,28 +187,28 @@ public class MenuTimer : MonoBehaviour
         // Resets the reference point for the finish delay in Update.
         _prev_time = Time.time;
         manager_prefs.SetTime(_next_time);
-        int s;
+        int stars;
         // The star count is the highest star still visible.
         if (_is_star_c)
         {
-            s = 3;
+            stars = 3;
         }
         else if (_is_star_b)
         {
-            s = 2;
+            stars = 2;
         }
         else if (_is_star_a)
         {
-            s = 1;
+            stars = 1;
         }
         else
         {
-            s = 0;
+            stars = 0;
         }
         // Saves only when this run beats the stored count, so a worse run never lowers it.
-        if(s > _count_stars)
+        if(stars > _count_stars)
         {
-            manager_prefs.SetStars(s);
+            manager_prefs.SetStars(stars);
         }
     }
     // ================================================================
