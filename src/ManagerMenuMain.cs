@@ -97,8 +97,8 @@ public class ManagerMenuMain : MonoBehaviour
 
     private State state;
 
-    private bool isLevel;
-    private bool isAuto;
+    private bool _is_level_unlocked;
+    private bool _is_auto_unlocked;
 
     private void Start()
     {
@@ -627,7 +627,7 @@ public class ManagerMenuMain : MonoBehaviour
 
     /// <summary>
     /// Refreshes the track panel. A locked track shows its price and hides the cup, time, stars and
-    /// gems. isLevel records whether the track is unlocked, and the go button depends on it.
+    /// gems. _is_level_unlocked records the lock, and the go button depends on it.
     /// </summary>
     private void setLevelState()
     {
@@ -648,7 +648,7 @@ public class ManagerMenuMain : MonoBehaviour
             image_gem_b.gameObject.SetActive(false);
             image_gem_c.gameObject.SetActive(false);
 
-            isLevel = false;
+            _is_level_unlocked = false;
         }
         else
         {
@@ -774,13 +774,13 @@ public class ManagerMenuMain : MonoBehaviour
             image_gem_b.gameObject.SetActive(_is_item_b);
             image_gem_c.gameObject.SetActive(_is_item_c);
 
-            isLevel = true;
+            _is_level_unlocked = true;
         }
     }
 
     /// <summary>
     /// Refreshes the car panel. A locked car shows its price and disables all four upgrade buttons
-    /// while still listing their prices. isAuto records whether the car is unlocked.
+    /// while still listing their prices. _is_auto_unlocked records the lock.
     /// </summary>
     private void setAutoState()
     {
@@ -821,7 +821,7 @@ public class ManagerMenuMain : MonoBehaviour
             text_unlock_upgrade_c.text = Unlock.UPGRADE[manager_prefs.upgrade[manager_prefs.auto, 2]].ToString();
             text_unlock_upgrade_d.text = Unlock.UPGRADE[manager_prefs.upgrade[manager_prefs.auto, 3]].ToString();
 
-            isAuto = false;
+            _is_auto_unlocked = false;
         }
         else
         {
@@ -897,7 +897,7 @@ public class ManagerMenuMain : MonoBehaviour
                 text_max_d.gameObject.SetActive(true);
             }
 
-            isAuto = true;
+            _is_auto_unlocked = true;
         }
 
         text_upgrade_a.text = manager_prefs.upgrade[manager_prefs.auto, 0] + "/10";
@@ -912,7 +912,7 @@ public class ManagerMenuMain : MonoBehaviour
     /// </summary>
     private void setButtonState()
     {
-        if (isLevel && isAuto)
+        if (_is_level_unlocked && _is_auto_unlocked)
         {
             button_go.interactable = true;
         }
