@@ -1,5 +1,4 @@
 using UnityEngine;
-using UnityEngine.UI;
 
 /// <summary>
 /// Starts the ad SDK once for an instance set to INITIALIZE, then behaves as an interstitial
