@@ -3,7 +3,7 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// The race scenes, one test a job.
+/// The race scenes: start, driving, the timer, hits, pickups, obstacles, pause and the end screens.
 /// </summary>
 public class RaceTests : GameTest
 {

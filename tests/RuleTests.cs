@@ -3,7 +3,7 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// The rules the race jobs rest on.
+/// The rules the game rests on: ads, records, stars, end screens, damage, pickups and the gauges.
 /// </summary>
 public class RuleTests : GameTest
 {
